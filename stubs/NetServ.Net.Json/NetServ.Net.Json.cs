@@ -44,7 +44,8 @@ namespace NetServ.Net.Json
     {
         private readonly TextReader reader;
 
-        public JsonParser(TextReader reader, bool ignoreComments)
+        // The plug-in always passes true for the flag, which this stand-in has no use for.
+        public JsonParser(TextReader reader, bool flag)
         {
             this.reader = reader;
         }

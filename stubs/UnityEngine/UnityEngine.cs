@@ -49,7 +49,7 @@ namespace UnityEngine
     {
         private static Dictionary<string, string> prefs;
 
-        private static string Path
+        private static string FileName
         {
             get { return Environment.GetEnvironmentVariable("UNITY_PLAYERPREFS") ?? "PlayerPrefs.txt"; }
         }
@@ -59,8 +59,8 @@ namespace UnityEngine
             get
             {
                 if (prefs == null)
-                    prefs = File.Exists(Path)
-                        ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Path))
+                    prefs = File.Exists(FileName)
+                        ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FileName))
                         : new Dictionary<string, string>();
                 return prefs;
             }
@@ -88,7 +88,7 @@ namespace UnityEngine
 
         public static void Save()
         {
-            File.WriteAllText(Path, JsonSerializer.Serialize(Prefs));
+            File.WriteAllText(FileName, JsonSerializer.Serialize(Prefs));
         }
     }
 
