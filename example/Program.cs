@@ -30,8 +30,9 @@ namespace Example
                 MPForTK mp = new MPForTK();
 
                 Run(mp.mplogin(mpGameObject, args.Length > 2 ? args[2] : server.ConsumerKey, args[0], args[1], listener));
-                if (mp.GetUserInfo().accessToken != "")
-                    Run(mp.mpIsLogin(mpGameObject, mp.GetUserInfo().accessToken, listener));
+                string accessToken = mp.GetUserInfo().accessToken;
+                if (accessToken != "")
+                    Run(mp.mpIsLogin(mpGameObject, accessToken, listener));
                 PrintingListener.Print("GetUserInfo", mp.GetUserInfo());
 
                 string line;
