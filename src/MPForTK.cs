@@ -49,8 +49,17 @@ namespace MobilePlatform {
             JsonParser parser = null;
             JsonObject allObject = null;
 
-            parser = new JsonParser(new System.IO.StringReader(req.text), true);
-            allObject = parser.ParseObject();
+            try
+            {
+                parser = new JsonParser(new System.IO.StringReader(req.text), true);
+                allObject = parser.ParseObject();
+            }
+            catch (Exception)
+            {
+                //웹 요청 실패 또는 JSON이 아닌 응답
+                mpGameObject.SendMessage("OnError", req.text);
+                yield break;
+            }
 
             int errorCode = (int)((JsonNumber)allObject["ErrorCode"]).Value;
 
@@ -68,7 +77,7 @@ namespace MobilePlatform {
             //MPClient::AuthenticateValidate 성공시 JSON 문자열을 갱신된 값으로 새로 만듦
             //MPClient::AuthenticateValidate에 반환값이 아예 없거나 반환값에 수정한 항목이 하나라도 있다면 아래 JSON 문자열을 수정해야 함
             string jsonstr = "{\"ErrorCode\":0,\"ErrorMessage\":\"\",\"IsSuccess\":true,\"CyletixSN\":" +
-                userinfo.cyletixSN + ",\"CyletixID\":\"" + userinfo.cyletixId + "\",\"CyletixNickName\":\"" + userinfo.cyletixNickname + "\",\"Sex\":" + userinfo.sex + ",\"LegalAge\":" + userinfo.legalAge
+                userinfo.cyletixSN + ",\"CyletixID\":\"" + userinfo.cyletixId.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",\"CyletixNickName\":\"" + userinfo.cyletixNickname.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",\"Sex\":" + userinfo.sex + ",\"LegalAge\":" + userinfo.legalAge
                     + ",\"IsMembership\":" + userinfo.memberShip + ",\"MainAuthLevel\":" + userinfo.authLevel + ",\"SubAuthLevel\":" + userinfo.subAuthLevel
                     + ",\"WriteStatusCode\":" + userinfo.writeStatusCode + ",\"AccessToken\":\"" + ((JsonString)resultObject["Token"]).Value + "\",\"AccessTokenSecret\":\"" + ((JsonString)resultObject["TokenSecret"]).Value + "\"}";
 
@@ -94,7 +103,7 @@ namespace MobilePlatform {
             if (id.Contains("@"))
             {
                 // Use input string to calculate HMAC-SHA256 hash
-                HMACSHA256 md5 = new HMACSHA256();
+                using HMACSHA256 md5 = new HMACSHA256();
                 UTF8Encoding utf8 = new UTF8Encoding();
                 md5.Key = utf8.GetBytes("HMAC_KEY_PLACEHOLDER");
                 byte[] pwdHash = md5.ComputeHash(utf8.GetBytes(pw));
@@ -120,8 +129,17 @@ namespace MobilePlatform {
             JsonParser parser = null;
             JsonObject allObject = null;
 
-            parser = new JsonParser(new System.IO.StringReader(req.text), true);
-            allObject = parser.ParseObject();
+            try
+            {
+                parser = new JsonParser(new System.IO.StringReader(req.text), true);
+                allObject = parser.ParseObject();
+            }
+            catch (Exception)
+            {
+                //웹 요청 실패 또는 JSON이 아닌 응답
+                mpGameObject.SendMessage("OnError", req.text);
+                yield break;
+            }
 
             int errorCode = (int)((JsonNumber)allObject["ErrorCode"]).Value;
 

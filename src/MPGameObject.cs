@@ -41,7 +41,7 @@ namespace MobilePlatform
 				DateTime originTime = new DateTime(1970,1,1,8,0,0,DateTimeKind.Utc);
 				double uuid_time = (DateTime.UtcNow - originTime).TotalSeconds;
 	            playerUuid = String.Format("{0:X}", Convert.ToInt32(uuid_time)) +
-	            	String.Format("{0:X}", Convert.ToInt32(UnityEngine.Time.time * 1000000)) +
+	            	String.Format("{0:X}", Convert.ToInt64(UnityEngine.Time.time * 1000000)) +
 	                String.Format("{0:X}", Convert.ToInt32(r.Next(100000000)));
 
 	            PlayerPrefs.SetString(key, playerUuid);

@@ -102,6 +102,21 @@ namespace Tests
             Assert.Equal((0L, ""), (mp.GetUserInfo().cyletixSN, mp.GetUserInfo().accessToken));
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FailedRequestGivesAnError(bool refresh)
+        {
+            Login(ServiceID, ServicePassword);
+            string accessToken = mp.GetUserInfo().accessToken;
+            server.Dispose();
+
+            var call = Run(refresh ? mp.mpIsLogin(mpGameObject, accessToken, listener)
+                : mp.mplogin(mpGameObject, server.ConsumerKey, ServiceID, ServicePassword, listener));
+
+            Assert.Equal(("OnError", 99999), (call.Name, ((MPError)call.Arg).code));
+        }
+
         [Fact]
         public void RefreshGivesANewTokenAndTheOldOneFails()
         {

@@ -104,8 +104,15 @@ namespace UnityEngine
             string baseUrl = Environment.GetEnvironmentVariable("WWW_BASE_URL");
             if (!string.IsNullOrEmpty(baseUrl))
                 url = baseUrl.TrimEnd('/') + new Uri(url).PathAndQuery;
-            using (HttpResponseMessage response = client.GetAsync(url).Result)
-                text = response.Content.ReadAsStringAsync().Result;
+            try
+            {
+                using (HttpResponseMessage response = client.GetAsync(url).Result)
+                    text = response.Content.ReadAsStringAsync().Result;
+            }
+            catch (AggregateException) // a request that fails leaves the text empty, as in Unity
+            {
+                text = "";
+            }
         }
     }
 
