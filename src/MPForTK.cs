@@ -103,10 +103,10 @@ namespace MobilePlatform {
             if (id.Contains("@"))
             {
                 // Use input string to calculate HMAC-SHA256 hash
-                using HMACSHA256 md5 = new HMACSHA256();
+                using HMACSHA256 hmac = new HMACSHA256();
                 UTF8Encoding utf8 = new UTF8Encoding();
-                md5.Key = utf8.GetBytes("HMAC_KEY_PLACEHOLDER");
-                byte[] pwdHash = md5.ComputeHash(utf8.GetBytes(pw));
+                hmac.Key = utf8.GetBytes("HMAC_KEY_PLACEHOLDER");
+                byte[] pwdHash = hmac.ComputeHash(utf8.GetBytes(pw));
 
                 // Convert byte array to hex string
                 StringBuilder sb = new StringBuilder(pwdHash.Length * 2);
