@@ -42,7 +42,7 @@ namespace MobilePlatform
 				double uuid_time = (DateTime.UtcNow - originTime).TotalSeconds;
 	            playerUuid = String.Format("{0:X}", Convert.ToInt32(uuid_time)) +
 	            	String.Format("{0:X}", Convert.ToInt64(UnityEngine.Time.time * 1000000)) +
-	                String.Format("{0:X}", Convert.ToInt32(r.Next(100000000)));
+	                String.Format("{0:X}", r.Next(100000000));
 
 	            PlayerPrefs.SetString(key, playerUuid);
 	            PlayerPrefs.Save();	
