@@ -46,13 +46,11 @@ namespace MobilePlatform {
             WWW req = new WWW("https://mobileapi.platform.example/tokenRefresh.nx?access_token=" + accessToken);
             yield return req;
 
-            JsonParser parser = null;
-            JsonObject allObject = null;
+            JsonObject allObject;
 
             try
             {
-                parser = new JsonParser(new System.IO.StringReader(req.text), true);
-                allObject = parser.ParseObject();
+                allObject = new JsonParser(new System.IO.StringReader(req.text), true).ParseObject();
             }
             catch (Exception)
             {
@@ -126,13 +124,11 @@ namespace MobilePlatform {
             WWW req = new WWW("https://mobileapi.platform.example/tokenCreate.nx?consumerkey=" + consumerKey + "&clientip=127.0.0.1&isrequireaccesstoken=1&loginID=" + Uri.EscapeDataString(id) + "&" + pwKey + "=" + pw);
             yield return req;
 
-            JsonParser parser = null;
-            JsonObject allObject = null;
+            JsonObject allObject;
 
             try
             {
-                parser = new JsonParser(new System.IO.StringReader(req.text), true);
-                allObject = parser.ParseObject();
+                allObject = new JsonParser(new System.IO.StringReader(req.text), true).ParseObject();
             }
             catch (Exception)
             {

@@ -108,13 +108,9 @@ namespace MobilePlatform
 		private MPUserInfo ParseJsonUserInfo(string str){
 			
 
-			JsonParser jsonParser = null;
-			JsonObject jsonObject = null;
-			
-			jsonParser = new JsonParser (
+			JsonObject jsonObject = new JsonParser (
 				new System.IO.StringReader (str),
-				true);
-			jsonObject = jsonParser.ParseObject ();
+				true).ParseObject ();
 
 
 			MPUserInfo userInfo = new MPUserInfo ();
@@ -158,17 +154,13 @@ namespace MobilePlatform
 
 		private void OnError(string str){
 
-			JsonParser jsonParser = null;
-			JsonObject jsonObject = null;
-
 			RemoveUserInfo ();
 
 			try{
 					
-				jsonParser = new JsonParser (
+				JsonObject jsonObject = new JsonParser (
 					new System.IO.StringReader (str),
-					true);
-				jsonObject = jsonParser.ParseObject ();
+					true).ParseObject ();
 
 				MPError error = new MPError ();
 
@@ -214,13 +206,9 @@ namespace MobilePlatform
 		private List<MPRecommendedFriendInfo> ParseJsonRecommendedFriendInfoArray(string str, out int pageIndex, out int totalCount){
 				
 
-			JsonParser jsonParser = null;
-			JsonObject jsonObject = null;
-
-			jsonParser = new JsonParser (
+			JsonObject jsonObject = new JsonParser (
 				new System.IO.StringReader (str),
-				true);
-			jsonObject = jsonParser.ParseObject ();
+				true).ParseObject ();
 
 			pageIndex = (int)((JsonNumber) jsonObject ["pageIndex"]).Value;
 			totalCount = (int)((JsonNumber) jsonObject ["totalCount"]).Value;
@@ -286,13 +274,9 @@ namespace MobilePlatform
 
 		private List<MPFriendInfo> ParseJsonFriendInfoArray(string str, out int pageIndex, out int totalCount){
 
-			JsonParser jsonParser = null;
-			JsonObject jsonObject = null;
-
-			jsonParser = new JsonParser (
+			JsonObject jsonObject = new JsonParser (
 				new System.IO.StringReader (str),
-				true);
-			jsonObject = jsonParser.ParseObject ();
+				true).ParseObject ();
 
 			pageIndex = (int)((JsonNumber) jsonObject ["pageIndex"]).Value;
 			totalCount = (int)((JsonNumber) jsonObject ["totalCount"]).Value;
